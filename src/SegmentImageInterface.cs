@@ -1,0 +1,47 @@
+using System.Runtime.InteropServices;
+
+namespace CRystalViewNetCOM
+{
+    [ComVisible(false)]
+    class SegmentImageInterface
+    {
+        [DllImport("SegmentImage.dll")]
+        unsafe public static extern bool SegmentImageGetEIV(ushort* image, int width, int height, int resolution, bool isTSeries, int* EIV);
+
+        [DllImport("version.dll")]
+        public static extern bool GetFileVersionInfo(string sFileName, int handle, int size, byte[] infoBuffer);
+
+        [DllImport("version.dll")]
+        public static extern int GetFileVersionInfoSize(string sFileName, out int handle);
+
+        [DllImport("version.dll")]
+        public static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out string pValue, out uint len);
+
+        [DllImport("version.dll")]
+        unsafe public static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out short* pValue, out uint len);
+
+        /// <summary>
+        /// The byte buffer is read as 16-bit pixels. It must hold at least width * height * 2
+        /// bytes, because the native call is not given the length.
+        /// </summary>
+        unsafe public bool SegmentImageProcess(byte[] image, int width, int height, int resolution, bool isTSeries, ref int nEIV)
+        {
+            // Pinning stops the garbage collector from moving the buffer while the native code
+            // holds the pointer.
+            fixed (byte* imagePtr = image)
+            {
+                ushort* usImage = (ushort*)imagePtr;
+                int outEIV = 0;
+                // Integer division, so 250 becomes 10 and any remainder is dropped.
+                int nDPI = resolution / 25;
+                bool ret = SegmentImageGetEIV(usImage, width, height, nDPI, isTSeries, &outEIV);
+
+                // nEIV is set even when the call returns false, so check the return value before
+                // using it.
+                nEIV = outEIV;
+                return ret;
+            }
+        }
+    }
+
+}
