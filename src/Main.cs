@@ -8,6 +8,8 @@ using Leadtools.ImageProcessing.Core;
 using System.Windows.Forms;
 using System.Timers;
 using System.Runtime.InteropServices;
+using Alacrity1;
+using Controller;
 
 namespace CRystalViewNetCOM
 {
@@ -798,6 +800,7 @@ namespace CRystalViewNetCOM
                 // The attribute struct is serialized only after every field above is set.
                 // GetExtractedData hands out these bytes.
                 EIData.outAttb = StructureToByteArray(EIData.imgAttb);
+                _parent.NewImage(EIData.outAttb.Length, EIData.outImage.Length);
 
                 iea.ImgBuf = null;
                 iea = null;
@@ -1017,6 +1020,7 @@ namespace CRystalViewNetCOM
                     EIData.imgAttb.szPixelSpacing = str;
                 }
                 EIData.outAttb = StructureToByteArray(EIData.imgAttb);
+                _parent.NewImage(EIData.outAttb.Length, EIData.outImage.Length);
 
                 iea.ImgBuf = null;
                 iea = null;

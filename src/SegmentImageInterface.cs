@@ -21,6 +21,31 @@ namespace CRystalViewNetCOM
         unsafe public static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out short* pValue, out uint len);
 
         /// <summary>
+        /// Reads the FileVersion of SegmentImage.dll from its version resource, in the language and
+        /// code page of its first translation. Returns 0 on success.
+        /// </summary>
+        unsafe public int GetVersion(out string szVersion)
+        {
+            szVersion = null;
+            int handle;
+            int size = GetFileVersionInfoSize("SegmentImage.dll", out handle);
+            if (size <= 0)
+                return 1;
+
+            byte[] info = new byte[size];
+            short* translation;
+            uint len;
+            if (!GetFileVersionInfo("SegmentImage.dll", handle, size, info)
+                || !VerQueryValue(info, "\\VarFileInfo\\Translation", out translation, out len) || len < 4)
+                return 2;
+
+            string subBlock = string.Format("\\StringFileInfo\\{0:X4}{1:X4}\\FileVersion", translation[0], translation[1]);
+            if (!VerQueryValue(info, subBlock, out szVersion, out len))
+                return 3;
+            return 0;
+        }
+
+        /// <summary>
         /// The byte buffer is read as 16-bit pixels. It must hold at least width * height * 2
         /// bytes, because the native call is not given the length.
         /// </summary>

@@ -58,7 +58,7 @@ namespace CRystalViewNetCOM.Program
             //Read error
             catch(Exception ex)
             {
-                lf.WriteLineDT(ex.Message);
+                CRystalViewNetCOM.lf.WriteLineDT(ex.Message);
                 Created = false;
             }
         }
