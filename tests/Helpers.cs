@@ -4,9 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
-// The library keeps static state (logger, settings, data folder, message flag): one test at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace CRystalViewNetCOM.Tests
 {
     static class Helpers
