@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Xunit;
 
@@ -43,6 +44,17 @@ namespace CRystalViewNetCOM.Tests
             Assert.Equal((int)ComReturn.SUCCESS, com.Init(Password, "ENU", 1));
             Assert.Equal((int)ComReturn.SUCCESS, com.LoadExam(folder));
             return com;
+        }
+
+        // The attribute block that the host hands to BeginExtractImages, as bytes.
+        public static byte[] Attb(string protocol)
+        {
+            var attb = new ImgAttb { szProtocol = protocol };
+            byte[] bytes = new byte[Marshal.SizeOf(attb)];
+            GCHandle h = GCHandle.Alloc(bytes, GCHandleType.Pinned);
+            Marshal.StructureToPtr(attb, h.AddrOfPinnedObject(), false);
+            h.Free();
+            return bytes;
         }
 
         // A raw 16-bit little-endian scan whose samples rise from 0 on the left to 65535 on the right.

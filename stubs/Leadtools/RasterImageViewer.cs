@@ -1,6 +1,7 @@
 // Stand-in for the LEADTOOLS viewer control (namespace Leadtools.WinForms): paints its Image in the
 // window-levelled colours, scaled to fit the control.
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
@@ -59,6 +60,8 @@ namespace Leadtools.WinForms
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
+            e.Graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+            e.Graphics.PixelOffsetMode = PixelOffsetMode.Half;
             if (bitmap != null)
                 e.Graphics.DrawImage(bitmap, ClientRectangle);
         }
