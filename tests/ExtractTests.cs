@@ -107,6 +107,42 @@ namespace CRystalViewNetCOM.Tests
         }
 
         [Fact]
+        public void PlateAreasAreValidatedAndAlignedToTheExposure()
+        {
+            // a 300 dpi plate, dark but for an exposed 500 x 400 area from (3646, 120): image 0's
+            // nominal area starts at (3636, 115)
+            string folder = Helpers.NewFolder();
+            byte[] plate = new byte[4954 * 2362 * 2];
+            for (int y = 120; y < 520; y++)
+                for (int x = 3646; x < 4146; x++)
+                    plate[(y * 4954 + x) * 2 + 1] = 0x40;
+            File.WriteAllBytes(Path.Combine(folder, "plate.raw"), plate);
+            File.WriteAllBytes(Path.Combine(folder, "dark.raw"), new byte[plate.Length]);
+            byte[] attb = Helpers.Attb(Helpers.Protocol);
+            int status = 0;
+            ushort[] pixels;
+
+            // ExtImgMode 3 judges by the detect level without moving the area
+            var com = Ready(folder, 3, 0);
+            Assert.Equal((int)ComReturn.SUCCESS, com.BeginExtractImages(false, "dark.raw", attb));
+            Assert.Equal((int)ComReturn.SUCCESS, com.ExtractImage(0, ref status));
+            Assert.Equal((int)(ALCDLLRETURN.IMAGE + (int)ALCDLLRETURN.NOPROCESSING), status);
+            com.EndExtractImages();
+            Assert.Equal((int)ComReturn.SUCCESS, com.BeginExtractImages(false, "plate.raw", attb));
+            Extract(com, 0, out pixels);
+            Assert.Equal(0, pixels[0]);
+            com.EndExtractImages();
+
+            // other modes also move a valid area onto the exposure's edges
+            com = Ready(folder, 0, 0);
+            Assert.Equal((int)ComReturn.SUCCESS, com.BeginExtractImages(false, "plate.raw", attb));
+            Extract(com, 0, out pixels);
+            Assert.Equal(0x4000 >> 4, pixels.Min());
+            com.EndExtractImages();
+            Ready(folder);
+        }
+
+        [Fact]
         public void T220PlateGivesItsElevenWrapAreas()
         {
             string folder = Helpers.NewFolder();
