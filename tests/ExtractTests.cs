@@ -37,11 +37,6 @@ namespace CRystalViewNetCOM.Tests
             return result;
         }
 
-        private static int Ramp(int x, int width)
-        {
-            return (int)((long)x * 65535 / (width - 1));
-        }
-
         [Fact]
         public void PlatesGiveTheirEightImages()
         {
@@ -65,8 +60,8 @@ namespace CRystalViewNetCOM.Tests
                 if (n == 0)
                 {
                     // image 0 starts at column 3636 of the scan; its exposure is the mean of its pixels
-                    Assert.Equal(Ramp(3636, 4954) >> 4, pixels[0]);
-                    Assert.Equal(Enumerable.Range(3636, 472).Sum(x => (long)Ramp(x, 4954)) / 472, long.Parse(a.szRelativeXRayExpo));
+                    Assert.Equal(Helpers.Ramp(3636, 4954) >> 4, pixels[0]);
+                    Assert.Equal(Enumerable.Range(3636, 472).Sum(x => (long)Helpers.Ramp(x, 4954)) / 472, long.Parse(a.szRelativeXRayExpo));
                 }
             }
             Assert.Equal(new[] { "348x472 IO 2", "348x472 IO 2", "348x472 IO 2", "348x472 IO 2", "244x400 IO 0", "244x400 IO 0", "652x880 IO 4", "2308x2760 Panel" }, sizes);
@@ -82,7 +77,7 @@ namespace CRystalViewNetCOM.Tests
             Assert.Equal(2760, panel.nImgCols);
             string spacing = (25.4f / 300.0f).ToString();
             Assert.Equal(spacing + "\\" + spacing, panel.szPixelSpacing);
-            Assert.Equal((Ramp(8, 9910) + Ramp(9, 9910)) / 2 >> 4, pixels[0]);
+            Assert.Equal((Helpers.Ramp(8, 9910) + Helpers.Ramp(9, 9910)) / 2 >> 4, pixels[0]);
             com.EndExtractImages();
 
             Assert.Equal(1, Helpers.CloseWindows(() => result = com.BeginExtractImages(false, "plate300.raw", Helpers.Attb("Chest_PA_AP"))));
@@ -101,7 +96,7 @@ namespace CRystalViewNetCOM.Tests
             com = Ready(folder, 1, 1);
             Assert.Equal((int)ComReturn.SUCCESS, com.BeginExtractImages(false, "plate300.raw", attb));
             Extract(com, 0, out pixels);
-            Assert.Equal(Ramp(3636, 4954) >> 4, pixels[0]);
+            Assert.Equal(Helpers.Ramp(3636, 4954) >> 4, pixels[0]);
             com.EndExtractImages();
             Ready(folder);
         }
@@ -174,7 +169,7 @@ namespace CRystalViewNetCOM.Tests
                     // area 0: 2.5 x 7.0 in, from (0.7 - 0.6125) in across and 0.1 in down
                     Assert.Equal(1500, a.nImgRows);
                     Assert.Equal(4200, a.nImgCols);
-                    Assert.Equal(Ramp(52, 9602) >> 4, pixels[0]);
+                    Assert.Equal(Helpers.Ramp(52, 9602) >> 4, pixels[0]);
                 }
             }
             Assert.Equal(new[] { "Panel 2.5x7", "Panel 4x8", "IO 4", "IO 4", "Panel 3x6", "IO 2", "IO 2", "IO 2", "IO 2", "IO 1", "IO 1" }, names);

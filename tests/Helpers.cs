@@ -57,13 +57,19 @@ namespace CRystalViewNetCOM.Tests
             return bytes;
         }
 
+        // The sample at column x of a ramp scan.
+        public static int Ramp(int x, int width)
+        {
+            return (int)((long)x * 65535 / (width - 1));
+        }
+
         // A raw 16-bit little-endian scan whose samples rise from 0 on the left to 65535 on the right.
         public static void WriteRamp(string file, int width, int height)
         {
             byte[] row = new byte[width * 2];
             for (int x = 0; x < width; x++)
             {
-                int v = (int)((long)x * 65535 / (width - 1));
+                int v = Ramp(x, width);
                 row[2 * x] = (byte)v;
                 row[2 * x + 1] = (byte)(v >> 8);
             }

@@ -1,5 +1,5 @@
 // Stand-in for the LEADTOOLS codecs (namespace Leadtools.Codecs): loads headerless raw 16-bit grey
-// samples, little-endian, with the layout that the LoadInformation handler supplies.
+// samples, little-endian as on this machine, with the layout that the LoadInformation handler supplies.
 using System;
 using System.IO;
 
@@ -74,9 +74,8 @@ namespace Leadtools.Codecs
                 LoadInformation(this, info);
             }
 
-            int bytesPerSample = info.BitsPerPixel / 8;
             RasterImage image = new RasterImage(info.Width, info.Height);
-            byte[] data = new byte[image.Pixels.Length * bytesPerSample];
+            byte[] data = new byte[image.Pixels.Length * 2];
             stream.Seek(info.Offset, SeekOrigin.Begin);
             int read = 0, n;
             while (read < data.Length && (n = stream.Read(data, read, data.Length - read)) > 0)
@@ -87,10 +86,7 @@ namespace Leadtools.Codecs
             {
                 throw new EndOfStreamException("The raw data is smaller than " + info.Width + " x " + info.Height + " samples.");
             }
-            for (int i = 0; i < image.Pixels.Length; i++)
-            {
-                image.Pixels[i] = bytesPerSample == 2 ? BitConverter.ToUInt16(data, i * 2) : data[i];
-            }
+            Buffer.BlockCopy(data, 0, image.Pixels, 0, data.Length);
             return image;
         }
 
