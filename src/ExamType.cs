@@ -384,8 +384,8 @@ namespace CRystalViewNetCOM
          t.LowerExtension = lex;
          t.UpperExtension = uex;
          t.lut = lut;
+         t.ExamProtocol = ExamProtocol;
          
-         // ExamProtocol is not copied; the clone keeps an empty protocol.
          return t;
       }
    }

@@ -17,6 +17,7 @@ namespace CRystalViewNetCOM.Tests
             Assert.Equal(new[] { "Intraoral_Bitewing_Left", "Intraoral_Periapical_Upper" }, exams.lExam.Select(e => e.ExamProtocol));
             Assert.Equal(1.2f, exams.lExam[1].Contrast);
             Assert.Equal("High Contrast", exams.lExam[0].LUT);
+            Assert.Equal("Intraoral_Bitewing_Left", exams.lExam[0].Clone().ExamProtocol);
 
             // the CRC is the standard CRC-32, as files from other writers have it
             Assert.Equal(0xCBF43926u, exams.CalcCrc32(System.Text.Encoding.ASCII.GetBytes("123456789"), 0, 9));
