@@ -210,6 +210,13 @@ namespace CRystalViewNetCOM
 
             byte[] DecFileData = Utils.Decrypt(fileData);
 
+            // A file shorter than the 256-byte header is no exam list.
+            if (DecFileData.Length < 256)
+            {
+                errMsg = fileName + " is corrupted, the file size does not match!!!";
+                return false;
+            }
+
             // The first field is the stored CRC, not a length.
             uint crcLen = BitConverter.ToUInt32(DecFileData, 0);
             uint crcDataLen = BitConverter.ToUInt32(DecFileData, 4);

@@ -55,6 +55,9 @@ namespace CRystalViewNetCOM.Tests
             File.WriteAllBytes(file, data);
             Assert.Equal(1, Helpers.CloseWindows(() => result = com.LoadExam(folder)));
             Assert.Equal((int)ComReturn.BAD_EXAM_FILE, result);
+            File.WriteAllBytes(file, new byte[0]);
+            Assert.Equal(1, Helpers.CloseWindows(() => result = com.LoadExam(folder)));
+            Assert.Equal((int)ComReturn.BAD_EXAM_FILE, result);
         }
     }
 }
