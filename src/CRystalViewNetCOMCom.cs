@@ -147,6 +147,7 @@ namespace CRystalViewNetCOM
                   goto case "ENU";
               case "DEU":
               case "ENU":
+              case "ESN":
               case "FRA":
               case "ITA":
               case "PLK":
@@ -179,6 +180,7 @@ namespace CRystalViewNetCOM
                   if (string.IsNullOrEmpty(_curCulture))
                   {
                       // we didn't find target language - report error
+                      _bIntfEnable = false;
                       return Messager.DisplayError(ComReturn.INVALID_LANGUAGE);
                   }
                   break;

@@ -23,6 +23,8 @@ namespace CRystalViewNetCOM.Tests
             Assert.Equal(1, Helpers.CloseWindows(() => result = com.Init(Helpers.Password, "XYZ", 1)));
             Assert.Equal((int)ComReturn.LANGUAGE_NOT_SUPPORTED, result);
 
+            Helpers.CloseWindows(() => result = com.Init(Helpers.Password, "ESN", 7));
+            Assert.Equal((int)ComReturn.SUCCESS, result);
             Assert.Equal((int)ComReturn.SUCCESS, com.Init(Helpers.Password, "ENU", 7));
             Assert.Equal(7, com.Product);
             Assert.Equal(typeof(AlacrityInterface).Assembly.GetName().Version.ToString(), com.AlacrityVersion);
