@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace CRystalViewNetCOM
@@ -15,7 +16,7 @@ namespace CRystalViewNetCOM
         public static extern int GetFileVersionInfoSize(string sFileName, out int handle);
 
         [DllImport("version.dll")]
-        public static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out string pValue, out uint len);
+        public static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out IntPtr pValue, out uint len);
 
         [DllImport("version.dll")]
         unsafe public static extern bool VerQueryValue(byte[] pBlock, string pSubBlock, out short* pValue, out uint len);
@@ -34,14 +35,20 @@ namespace CRystalViewNetCOM
 
             byte[] info = new byte[size];
             short* translation;
+            IntPtr value;
             uint len;
-            if (!GetFileVersionInfo("SegmentImage.dll", handle, size, info)
-                || !VerQueryValue(info, "\\VarFileInfo\\Translation", out translation, out len) || len < 4)
-                return 2;
+            // The values point into the block, so it stays pinned while they are read.
+            fixed (byte* block = info)
+            {
+                if (!GetFileVersionInfo("SegmentImage.dll", handle, size, info)
+                    || !VerQueryValue(info, "\\VarFileInfo\\Translation", out translation, out len) || len < 4)
+                    return 2;
 
-            string subBlock = string.Format("\\StringFileInfo\\{0:X4}{1:X4}\\FileVersion", translation[0], translation[1]);
-            if (!VerQueryValue(info, subBlock, out szVersion, out len))
-                return 3;
+                string subBlock = string.Format("\\StringFileInfo\\{0:X4}{1:X4}\\FileVersion", translation[0], translation[1]);
+                if (!VerQueryValue(info, subBlock, out value, out len))
+                    return 3;
+                szVersion = Marshal.PtrToStringAnsi(value);
+            }
             return 0;
         }
 

@@ -44,7 +44,7 @@ int GetFileVersionInfo(const char *name, int handle, int size, char *info)
 }
 
 /* "\VarFileInfo\Translation" gives the translation; "\StringFileInfo\<lang><codepage>\FileVersion"
- * gives a copy of the version string from malloc, which Mono frees after marshalling it. */
+ * gives the version string where it stands in the caller's block. */
 int VerQueryValue(const char *info, const char *subBlock, const void **value, unsigned int *len)
 {
     char key[64];
@@ -56,7 +56,7 @@ int VerQueryValue(const char *info, const char *subBlock, const void **value, un
     snprintf(key, sizeof key, "\\StringFileInfo\\%04X%04X\\FileVersion", translation[0], translation[1]);
     if (strcasecmp(subBlock, key) != 0)
         return 0;
-    *value = strdup(info);
+    *value = info;
     *len = (unsigned int)strlen(info) + 1;
     return 1;
 }
