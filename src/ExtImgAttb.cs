@@ -549,6 +549,10 @@ namespace CRystalViewNetCOM
                 // true.
                 Messager.ShowError(null, ex);
             }
+            finally
+            {
+                bmp.Dispose();
+            }
         }
     }
 

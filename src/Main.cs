@@ -253,7 +253,7 @@ namespace CRystalViewNetCOM
                 return (int)ALCDLLRETURN.ALCED2NBERR;
 
             MemoryStream MSOutImage = new MemoryStream(outImage);
-            RasterImage img;
+            RasterImage img = null;
             try
             {
                 // The codec engine is started for this load only and shut down again on both the
@@ -284,8 +284,10 @@ namespace CRystalViewNetCOM
             catch (Exception e)
             {
                 Messager.ShowError(null, e.Message);
-                // This is cleanup on failure. It mirrors the normal cleanup below, apart from the
-                // image, which was never created.
+                // This is cleanup on failure. It mirrors the normal cleanup below; the image is
+                // disposed when it was loaded.
+                if (img != null)
+                    img.Dispose();
                 _codecs.LoadInformation -= new EventHandler<CodecsLoadInformationEventArgs>(_codecs_LoadInformation);
                 _codecs.Dispose();
                 RasterCodecs.Shutdown();

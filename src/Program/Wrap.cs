@@ -32,7 +32,7 @@ namespace CRystalViewNetCOM.Program
             areas = new List<PlateArea>();
             try
             {
-                XmlReader reader = XmlReader.Create(wrapXmlFile);
+                using (XmlReader reader = XmlReader.Create(wrapXmlFile))
                 while (reader.Read())
                 {
                     // Attributes of a later wrap element overwrite earlier ones.
