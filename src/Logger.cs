@@ -42,26 +42,25 @@ namespace CRystalViewNetCOM
         {
             string fmt = "{0} {1:d2}:{2:d2}:{3:d2} ({4:d4})N ";
 
-            // DateTime.Now is read separately for each field, so a write that falls on a second or
-            // date boundary can mix values from two instants.
+            // The clock is read once, so all fields come from one instant.
+            DateTime now = System.DateTime.Now;
             string szOut = string.Format(fmt,
-                                  System.DateTime.Now.ToString("MM/dd/yy"),
-                                  System.DateTime.Now.Hour, 
-                                  System.DateTime.Now.Minute,
-                                  System.DateTime.Now.Second,
+                                  now.ToString("MM/dd/yy"),
+                                  now.Hour, 
+                                  now.Minute,
+                                  now.Second,
                                   GetCurrentThreadId());
 
             szOut += szMsg;
             if (_logEnable)
             {
                 // FileShare.None means a second writer that opens the file at the same moment gets
-                // an IOException instead of waiting. If an exception happens before Close, the
-                // handle is left open.
+                // an IOException instead of waiting. The writer closes the file even when a write
+                // fails.
                 FileStream fs = new FileStream(_szFile, FileMode.Append, FileAccess.Write, FileShare.None); 
 
-                StreamWriter sw = new StreamWriter(fs);
-                sw.WriteLine(szOut);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fs))
+                    sw.WriteLine(szOut);
             }
         }
 
@@ -73,11 +72,12 @@ namespace CRystalViewNetCOM
         {
             string fmt = "{0} {1:d2}:{2:d2}:{3:d2} ({4:d4})N ";
 
+            DateTime now = System.DateTime.Now;
             string szOut = string.Format(fmt,
-                                  System.DateTime.Now.ToString("MM/dd/yy"),
-                                  System.DateTime.Now.Hour,
-                                  System.DateTime.Now.Minute,
-                                  System.DateTime.Now.Second,
+                                  now.ToString("MM/dd/yy"),
+                                  now.Hour,
+                                  now.Minute,
+                                  now.Second,
                                   GetCurrentThreadId());
 
             szOut += szMsg;
@@ -86,10 +86,8 @@ namespace CRystalViewNetCOM
             {
                 FileStream fs = new FileStream(_szFile, FileMode.Append, FileAccess.Write, FileShare.None);
 
-                StreamWriter sw = new StreamWriter(fs);
-
-                sw.Write(szOut);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fs))
+                    sw.Write(szOut);
             }
                               
         }
@@ -103,9 +101,8 @@ namespace CRystalViewNetCOM
             {
                 FileStream fs = new FileStream(_szFile, FileMode.Append, FileAccess.Write, FileShare.None); 
 
-                StreamWriter sw = new StreamWriter(fs);
-                sw.WriteLine( "N " + szMsg);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fs))
+                    sw.WriteLine( "N " + szMsg);
             }
         }
 
@@ -115,10 +112,8 @@ namespace CRystalViewNetCOM
             {
                 FileStream fs = new FileStream(_szFile, FileMode.Append, FileAccess.Write, FileShare.None); 
 
-                StreamWriter sw = new StreamWriter(fs);
-
-                sw.Write( "N " + szMsg);
-                sw.Close();
+                using (StreamWriter sw = new StreamWriter(fs))
+                    sw.Write( "N " + szMsg);
             }
         }
     }
