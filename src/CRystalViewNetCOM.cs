@@ -49,14 +49,14 @@ namespace CRystalViewNetCOM
               // each other's handlers.
               lock (this)
               {
-                  b += value;
+                  _onStatus += value;
               }
           }
           remove
           {
               lock (this)
               {
-                  b -= value;
+                  _onStatus -= value;
               }
           }
       }
@@ -69,14 +69,14 @@ namespace CRystalViewNetCOM
           {
               lock (this)
               {
-                  c += value;
+                  _onNewImage += value;
               }
           }
           remove
           {
               lock (this)
               {
-                  c -= value;
+                  _onNewImage -= value;
               }
           }
       }
@@ -87,11 +87,11 @@ namespace CRystalViewNetCOM
       {
          // Returns false when nobody is subscribed, so callers can tell an event was not
          // delivered; an exception thrown by a handler still counts as delivered.
-         if (b != null)
+         if (_onStatus != null)
          {
             try
             {
-               b(eState, strMsg);
+               _onStatus(eState, strMsg);
             }
             catch (Exception)
             {
@@ -109,11 +109,11 @@ namespace CRystalViewNetCOM
       {
          // Same rule as Status: false only when no handler is attached, true even if a handler
          // threw.
-         if (c != null)
+         if (_onNewImage != null)
          {
             try
             {
-               c(attbSize, pixelSize);
+               _onNewImage(attbSize, pixelSize);
             }
             catch (Exception)
             {

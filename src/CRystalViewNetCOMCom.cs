@@ -71,8 +71,8 @@ namespace CRystalViewNetCOM
       private string _curCulture;   // current Windows culture
 
       // used when firing events back to the user
-      private OnStatusFnt b;  
-      private OnNewImageFnt c;
+      private OnStatusFnt _onStatus;  
+      private OnNewImageFnt _onNewImage;
 
       // the bulk of the application can be found in this class
       private Main main;
