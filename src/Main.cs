@@ -535,9 +535,9 @@ namespace CRystalViewNetCOM
             return ASCIIByteArray;
         }
 
-        public int BeginExtractImages(bool bExtT200, string szFize, object pAttb)
+        public int BeginExtractImages(bool bExtT220, string szFileName, object pAttb)
         {
-            ExtT220 = bExtT200;
+            ExtT220 = bExtT220;
             // Extraction is refused while an original image view is active. Note that ExtT220 is
             // already set above, even when this check rejects the call.
             if (curTask != CurTask.NoTask && curTask != CurTask.ExtractImage)
@@ -549,7 +549,7 @@ namespace CRystalViewNetCOM
 
             bTestValidImage = true;
 
-            string szFile = Path.Combine(_parent.DataFolder, szFize);
+            string szFile = Path.Combine(_parent.DataFolder, szFileName);
             if (!File.Exists(szFile))
             {
                 return (int)ALCDLLRETURN.FILENOTEXIST;
@@ -664,10 +664,10 @@ namespace CRystalViewNetCOM
                     var awrap = new Program.Wrap(ParamFile, 600);
                     if (awrap.Created)
                     {
-                        int t = (int)awrap.GetArea(imgNum).Top;
-                        int l = (int)awrap.GetArea(imgNum).Right;
-                        int h = (int)awrap.GetArea(imgNum).Height;
-                        int w = (int)awrap.GetArea(imgNum).Width;
+                        int t = awrap.GetArea(imgNum).Top;
+                        int l = awrap.GetArea(imgNum).Right;
+                        int h = awrap.GetArea(imgNum).Height;
+                        int w = awrap.GetArea(imgNum).Width;
                         switch (imgNum)
                         {
                             case (int)WRAPS.TRAPEZOID_NORMAL:
@@ -767,7 +767,7 @@ namespace CRystalViewNetCOM
                         // This rescales the full 16-bit range to 12 bits, so 65535 becomes 4095
                         // and 32768 becomes 2048. The fraction is truncated and the buffer is
                         // rewritten in place.
-                        float ftmp16 = (float)tmp16 * 4096.0f / 65536.0f;
+                        float ftmp16 = tmp16 * 4096.0f / 65536.0f;
                         tmp16 = (UInt16)ftmp16;
 
                         Array.Copy(BitConverter.GetBytes(tmp16), 0, iea.ImgBuf, jj * 2, 2);
@@ -990,7 +990,7 @@ namespace CRystalViewNetCOM
                         // This rescales the full 16-bit range to 12 bits, so 65535 becomes 4095
                         // and 32768 becomes 2048. The fraction is truncated and the buffer is
                         // rewritten in place.
-                        float ftmp16 = (float)tmp16 * 4096.0f / 65536.0f;
+                        float ftmp16 = tmp16 * 4096.0f / 65536.0f;
                         tmp16 = (UInt16)ftmp16;
 
                         Array.Copy(BitConverter.GetBytes(tmp16), 0, iea.ImgBuf, jj * 2, 2);
