@@ -217,8 +217,7 @@ namespace CRystalViewNetCOM
                 return false;
             }
 
-            // The first field is the stored CRC, not a length.
-            uint crcLen = BitConverter.ToUInt32(DecFileData, 0);
+            uint storedCrc = BitConverter.ToUInt32(DecFileData, 0);
             uint crcDataLen = BitConverter.ToUInt32(DecFileData, 4);
             ushort fileVersion = BitConverter.ToUInt16(DecFileData, 8);
             ushort market = BitConverter.ToUInt16(DecFileData, 10);
@@ -232,7 +231,7 @@ namespace CRystalViewNetCOM
                 return false;
             }
             uint crc32 = CalcCrc32(DecFileData, 4, crcDataLen);
-            if (crc32 != crcLen)
+            if (crc32 != storedCrc)
             {
                 errMsg = fileName + " is corrupted, the CRC does not match!!!";
                 return false;
