@@ -136,24 +136,24 @@ namespace CRystalViewNetCOM
         {
             // Example: 2172 * 2628 * 2 = 11,416,032 bytes for a low-resolution 14x17 file.
             ImgType.Add (new IMG_TYPE(0, Phoenix.FileType.LoRes_14x17, Phoenix.Cassette.C_14x17,  (Width14X17LoRes * Height14X17LoRes * 2), Width14X17LoRes, Height14X17LoRes, Phoenix.ReaderType.R_Series));
-            ImgType.Add (new IMG_TYPE(1, Phoenix.FileType.LoRes_10X12, Phoenix.Cassette.C_10x12, (1566 * Height10X12LoRes * 2), 1566, Height10X12LoRes, Phoenix.ReaderType.R_Series));
-            ImgType.Add (new IMG_TYPE(2, Phoenix.FileType.LoRes_8x10,  Phoenix.Cassette.C_8x10,  (Width8X10LoRes * 1566 * 2), Width8X10LoRes, 1566, Phoenix.ReaderType.R_Series));
+            ImgType.Add (new IMG_TYPE(1, Phoenix.FileType.LoRes_10X12, Phoenix.Cassette.C_10x12, (Width10X12LoRes * Height10X12LoRes * 2), Width10X12LoRes, Height10X12LoRes, Phoenix.ReaderType.R_Series));
+            ImgType.Add (new IMG_TYPE(2, Phoenix.FileType.LoRes_8x10,  Phoenix.Cassette.C_8x10,  (Width8X10LoRes * Height8X10LoRes * 2), Width8X10LoRes, Height8X10LoRes, Phoenix.ReaderType.R_Series));
             ImgType.Add (new IMG_TYPE(3, Phoenix.FileType.HiRes9_14x17, Phoenix.Cassette.C_14x17, (Width14X17HiRes9 * Height14X17HiRes9 * 2), Width14X17HiRes9, Height14X17HiRes9, Phoenix.ReaderType.R_Series));
-            ImgType.Add (new IMG_TYPE(4, Phoenix.FileType.HiRes9_10X12, Phoenix.Cassette.C_10x12, (2348 * Height10X12HiRes9 * 2), 2348, Height10X12HiRes9, Phoenix.ReaderType.R_Series));
-            ImgType.Add (new IMG_TYPE(5, Phoenix.FileType.HiRes9_8x10, Phoenix.Cassette.C_8x10,  (Width8X10HiRes9 * 2348 * 2), Width8X10HiRes9, 2348, Phoenix.ReaderType.R_Series));
+            ImgType.Add (new IMG_TYPE(4, Phoenix.FileType.HiRes9_10X12, Phoenix.Cassette.C_10x12, (Width10X12HiRes9 * Height10X12HiRes9 * 2), Width10X12HiRes9, Height10X12HiRes9, Phoenix.ReaderType.R_Series));
+            ImgType.Add (new IMG_TYPE(5, Phoenix.FileType.HiRes9_8x10, Phoenix.Cassette.C_8x10,  (Width8X10HiRes9 * Height8X10HiRes9 * 2), Width8X10HiRes9, Height8X10HiRes9, Phoenix.ReaderType.R_Series));
 
             // The carousel entries reuse the FileType values for both low and high resolution.
             // They are told apart only by FileSize.
-            ImgType.Add (new IMG_TYPE(6, Phoenix.FileType.Carousel_257_8x17,  Phoenix.Cassette.CRS_8x17, (C257_Width8x17LoRes * 1182 * 2), C257_Width8x17LoRes, 1182, Phoenix.ReaderType.T_Series));
-            ImgType.Add (new IMG_TYPE(7, Phoenix.FileType.Carousel_289_8x12,  Phoenix.Cassette.CRS_8x12, (1674 * 1182 * 2), 1674, 1182, Phoenix.ReaderType.T_Series));
-            ImgType.Add (new IMG_TYPE(8, Phoenix.FileType.Carousel_261_8x10,  Phoenix.Cassette.CRS_8x10, (C261_Width8x10LoRes * 1182 * 2), C261_Width8x10LoRes, 1182, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(6, Phoenix.FileType.Carousel_257_8x17,  Phoenix.Cassette.CRS_8x17, (C257_Width8x17LoRes * C257_Height8x17LoRes * 2), C257_Width8x17LoRes, C257_Height8x17LoRes, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(7, Phoenix.FileType.Carousel_289_8x12,  Phoenix.Cassette.CRS_8x12, (C289_Width8x12LoRes * C289_Height8x12LoRes * 2), C289_Width8x12LoRes, C289_Height8x12LoRes, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(8, Phoenix.FileType.Carousel_261_8x10,  Phoenix.Cassette.CRS_8x10, (C261_Width8x10LoRes * C261_Height8x10LoRes * 2), C261_Width8x10LoRes, C261_Height8x10LoRes, Phoenix.ReaderType.T_Series));
 
-            ImgType.Add (new IMG_TYPE(9, Phoenix.FileType.Carousel_257_8x17, Phoenix.Cassette.CRS_8x17, (C257_Width8x17HiRes * 2362 * 2), C257_Width8x17HiRes, 2362, Phoenix.ReaderType.T_Series));
-            ImgType.Add (new IMG_TYPE(10, Phoenix.FileType.Carousel_289_8x12, Phoenix.Cassette.CRS_8x12, (3348 * 2362 * 2), 3348, 2362, Phoenix.ReaderType.T_Series));
-            ImgType.Add (new IMG_TYPE(11, Phoenix.FileType.Carousel_261_8x10, Phoenix.Cassette.CRS_8x10, (C261_Width8x10HiRes * 2362 * 2), C261_Width8x10HiRes, 2362, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(9, Phoenix.FileType.Carousel_257_8x17, Phoenix.Cassette.CRS_8x17, (C257_Width8x17HiRes * C257_Height8x17HiRes * 2), C257_Width8x17HiRes, C257_Height8x17HiRes, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(10, Phoenix.FileType.Carousel_289_8x12, Phoenix.Cassette.CRS_8x12, (C289_Width8x12HiRes * C289_Height8x12HiRes * 2), C289_Width8x12HiRes, C289_Height8x12HiRes, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(11, Phoenix.FileType.Carousel_261_8x10, Phoenix.Cassette.CRS_8x10, (C261_Width8x10HiRes * C261_Height8x10HiRes * 2), C261_Width8x10HiRes, C261_Height8x10HiRes, Phoenix.ReaderType.T_Series));
 
-            ImgType.Add (new IMG_TYPE(12, Phoenix.FileType.Carousel_289S_16x12, Phoenix.Cassette.CRS_8x12, (1674 * C289S_Height8x12LoRes * 2), 1674, C289S_Height8x12LoRes, Phoenix.ReaderType.T_Series));
-            ImgType.Add (new IMG_TYPE(13, Phoenix.FileType.Carousel_289S_16x12, Phoenix.Cassette.CRS_8x12, (3348 * C289S_Height8x12HiRes * 2), 3348, C289S_Height8x12HiRes, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(12, Phoenix.FileType.Carousel_289S_16x12, Phoenix.Cassette.CRS_8x12, (C289S_Width8x12LoRes * C289S_Height8x12LoRes * 2), C289S_Width8x12LoRes, C289S_Height8x12LoRes, Phoenix.ReaderType.T_Series));
+            ImgType.Add (new IMG_TYPE(13, Phoenix.FileType.Carousel_289S_16x12, Phoenix.Cassette.CRS_8x12, (C289S_Width8x12HiRes * C289S_Height8x12HiRes * 2), C289S_Width8x12HiRes, C289S_Height8x12HiRes, Phoenix.ReaderType.T_Series));
 
             ImgType.Add (new IMG_TYPE(14, Phoenix.FileType.Carousel_273, Phoenix.Cassette.CRS_COMBI, (C273_WidthIOLoRes * C273_HeightIOLoRes * 2), C273_WidthIOLoRes, C273_HeightIOLoRes, Phoenix.ReaderType.T_Series));
             ImgType.Add (new IMG_TYPE(15, Phoenix.FileType.Carousel_273, Phoenix.Cassette.CRS_COMBI, (C273_WidthIOHIRes * C273_HeightIOHIRes * 2), C273_WidthIOHIRes, C273_HeightIOHIRes, Phoenix.ReaderType.T_Series));
