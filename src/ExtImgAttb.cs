@@ -169,8 +169,8 @@ namespace CRystalViewNetCOM
             {
                 // Odd sizes drop their last column or row, e.g. a 1001 x 2001 area becomes 500 x
                 // 1000.
-                int nW = (int)(this.Width / 2);
-                int nH = (int)(this.Height / 2);
+                int nW = this.Width / 2;
+                int nH = this.Height / 2;
                 int nSrcLine = this.Width * 2;
                 int nSizeDest = nW * nH * 2;
                 byte[] newImg = new byte[nSizeDest];
@@ -188,7 +188,7 @@ namespace CRystalViewNetCOM
                         UInt32 val3 = BitConverter.ToUInt16(ImgBuf, nSrcLine * (2 * yy + 1) + 4 * xx + 2);
                         // Four 16-bit values sum to at most 262140, which fits in UInt32, and
                         // their mean fits back into UInt16.
-                        UInt32 avrg = (UInt32)((val0 + val1 + val2 + val3)/4);
+                        UInt32 avrg = (val0 + val1 + val2 + val3)/4;
 
                         Array.Copy(BitConverter.GetBytes((UInt16)avrg), 0, newImg, yy * nOffsetDest2 + xx * 2, 2);
                     }
@@ -315,7 +315,7 @@ namespace CRystalViewNetCOM
         private int GetExtraPixel(float fPercent, int nSize)
         {
             int nExtraPixel;
-            float fExtraPixel = (float)nSize * fPercent / 100.0f;
+            float fExtraPixel = nSize * fPercent / 100.0f;
             // Rounds half up, e.g. 5% of 1010 is 50.5 and becomes 51.
             nExtraPixel = (int)(fExtraPixel + 0.5f);
 
@@ -513,7 +513,7 @@ namespace CRystalViewNetCOM
             int bytes = BmpData.Stride * bmp.Height;
             // For 16 bits this is 65536, so input values map to 0..254 and are inverted: high
             // signal turns dark.
-            int nBwRatio = (int)Math.Pow(2f, (float)nNumBits);
+            int nBwRatio = (int)Math.Pow(2f, nNumBits);
 
             //create BMP 
             byte[] rgbValues = new byte[bytes];

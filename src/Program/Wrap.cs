@@ -74,8 +74,8 @@ namespace CRystalViewNetCOM.Program
                 areaHeight++;
 
             // Top is shifted by Ear, so 1.0 in at 300 dpi gives (int)(0.3875 * 300) = 116.
-            PlateArea area = new PlateArea((int)((top - Ear) * (float)Dpi),
-                                          (int)(right * (float)Dpi),
+            PlateArea area = new PlateArea((int)((top - Ear) * Dpi),
+                                          (int)(right * Dpi),
                                           areaWidth, areaHeight);
             areas.Add(area);
         }
